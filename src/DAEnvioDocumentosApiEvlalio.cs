@@ -201,7 +201,7 @@ namespace UplArchivos
 		{
 			DatosAccesoWeb ret = new DatosAccesoWeb();
 			if (!Convert.IsDBNull(dr["Generadorid"]))
-				ret.Generadorid = Convert.ToInt16(dr["Generadorid"]);
+				ret.Generadorid = Convert.ToInt32(dr["Generadorid"]);
 			if (!Convert.IsDBNull(dr["EmpresaId"]))
 				ret.EmpresaId = dr["EmpresaId"].ToString();
 			if (!Convert.IsDBNull(dr["UserName"]))
