@@ -65,7 +65,6 @@ namespace UplArchivos
 
 		public int ActualizarEnvioDocumentosApiEvlalio(EnvioDocumentosApiEvlalio documentoApiEvlaLio)
 		{
-			EnvioDocumentosApiEvlalio envio = new EnvioDocumentosApiEvlalio();
 			using (SqlConnection cnn = new SqlConnection(coneccionStringReg))
 			using (SqlCommand cmd = new SqlCommand("sp_EnvioDocumentosApiEvlalio_Upd", cnn))
 			{
